@@ -1,0 +1,7 @@
+namespace VistaTGDReader
+{
+    public interface IConvertAddRecord
+    {
+        void ConvertAddRecord(TgdChannel channel, object record);
+    }
+}
