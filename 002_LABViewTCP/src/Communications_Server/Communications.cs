@@ -265,6 +265,12 @@ namespace LABViewTCP
             IWSStatusScanData
         }
 
+        public enum DataTypes
+        {
+            DblType,
+            IWSType
+        }
+
         # endregion
     }
 

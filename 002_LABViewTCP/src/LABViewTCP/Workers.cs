@@ -23,7 +23,7 @@ namespace LABViewTCP
                     short responseType;
                     double timeMessageReceived;
                     byte[] reply = Communications.GetServerResponse(CommandsToServer.CRIOStream, out responseType, out timeMessageReceived);
-                    if (responseType == (Int16)Communications.ResponseTypes.AnalogStream)
+                    if (responseType == (Int16)Communications.ServerMessage.AnalogData)
                     {
 
                         float[] stream = StreamingDataParsers.ParseDataFromMessage(reply, timeMessageReceived);
@@ -47,7 +47,7 @@ namespace LABViewTCP
                             Holdings._theInstance._dataBufferPointer = (IntPtr)((Int64)Holdings._theInstance._dataBufferPointer + n * 4);
                         }
                     }
-                    else if (responseType == (Int16)Communications.ResponseTypes.ServerStatusStruct)
+                    else if (responseType == (Int16)Communications.ServerMessage.ServerStatusStruct)
                     {
                         ServerStatusStruct serverStatus = ByteUtilities.ConvertToServerStatusStruct(reply);
                         if (serverStatus.Connected)
@@ -55,7 +55,7 @@ namespace LABViewTCP
                             System.Console.WriteLine("Server=Good");
                         }
                     }
-                    else if (responseType == (Int16)Communications.ResponseTypes.GPSDataStream)
+                    else if (responseType == (Int16)Communications.ServerMessage.GPSData)
                     {
                         double[] stream = StreamingDataParsers.ParseGPSDataFromMessage(reply, timeMessageReceived);
                         Int32 n = stream.Count();
@@ -82,7 +82,7 @@ namespace LABViewTCP
                         }
                         
                     }
-                    else if(responseType == (Int16)Communications.ResponseTypes.ServerReplyStruct)
+                    else if(responseType == (Int16)Communications.ServerMessage.ReplyCode)
                     {
                         ServerReplyStruct reply1 = ByteUtilities.ConvertToServerReplyStruct(reply);
                         Console.Write(string.Format("{0} - ", reply1.code) + reply1.message);
