@@ -45,7 +45,7 @@ namespace VistaTGDReader
 			{Sampling.Metres5, "METRES" },
 			{Sampling.Unknown, "" }
 		};
-		private static readonly Dictionary<Sampling, double> SamplingInterval = new Dictionary<Sampling, double>
+		internal static readonly Dictionary<Sampling, double> SamplingInterval = new Dictionary<Sampling, double>
 		{
 			{Sampling.TimeBased, 0.004166666666666667 },
 			{Sampling.Feet, 1 },
