@@ -63,7 +63,8 @@ namespace LABViewTCP
             // Server timestamp
             byte[] timeBytes = new byte[8];
             timeBytes = ByteUtilities.GetStreamData(cRIOStream, 8);
-            DateTime serverTIme = DateTimeMethods.ConvertServerTimeToNormal(ByteUtilities.ConvertToDouble(timeBytes));
+            double timeMessageReceived = ByteUtilities.ConvertToDouble(timeBytes);
+            DateTime serverTIme = DateTimeMethods.ConvertServerTimeToNormal(timeMessageReceived);
 
             // Message Type
             byte[] messageTypeBytes = new byte[2];
@@ -81,9 +82,7 @@ namespace LABViewTCP
 		    data = ByteUtilities.GetStreamData(cRIOStream, size - 8 - 2 - 2);
             Console.WriteLine(string.Format("Get Data Raw Values: {0} ms", (DateTime.Now - tt).TotalMilliseconds));
             tt = DateTime.Now;
-            float[] floatData = new float[2];
-            floatData[0] = 1;
-            floatData[1] = 2;
+            float[] floatData = StreamingDataParsers.ParseDataFromMessage(data, timeMessageReceived);
             Console.WriteLine(string.Format("Transform to Matrix: {0} ms", (DateTime.Now - tt).TotalMilliseconds));
 
             // Incremental Number

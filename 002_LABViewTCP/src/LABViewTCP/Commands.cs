@@ -189,6 +189,7 @@ namespace LABViewTCP
                 case Communications.Commands.SetAnalogAcquisitonProperties:
                 case Communications.Commands.RequestServerStatus:
                 case Communications.Commands.GetGPSChannelList:
+                case Communications.Commands.SetGPSAcquisitionProperties:
                 case Communications.Commands.GetModulesList:
                 case Communications.Commands.GetIWSPropertiesList:
                 case Communications.Commands.Disconnect:

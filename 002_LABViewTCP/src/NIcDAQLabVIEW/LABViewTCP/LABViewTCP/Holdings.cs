@@ -489,6 +489,9 @@ namespace LABViewTCP
                     CommandsToServer.StopStreamingCommand(
                                 CommandsToServer.CRIOStream,
                                 CommandsToServer.TransmissionCount++);
+                    //the reader ends at the server's reply to the stop
+                    while (_theInstance._dataReaderWorker.IsBusy)
+                    { System.Threading.Thread.Sleep(10); }
                     return VALID_RETURN;
                 }
                 catch
