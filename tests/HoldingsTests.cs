@@ -128,16 +128,16 @@ namespace Tests
         [Fact]
         public void StreamFillsTheBufferRoundItsEndUntilTheStop()
         {
-            Connect(120);
+            Connect(170);
             Setup("AI0", "AI2", "IWS01", "IWS02");
 
             Assert.Equal(0, Holdings.niStartAcquisition_());
             var values = ReadBuffer(Holdings.niBufLevelData_, Holdings.niReleaseData_,
-                index => Marshal.PtrToStructure<float>(new IntPtr(_dataBuffer + index * 4)), 120, 300);
+                index => Marshal.PtrToStructure<float>(new IntPtr(_dataBuffer + index * 4)), 170, 400);
             Assert.Equal(0, Holdings.niStopAcquisition_(false));
 
             Assert.False(_server.Streaming);
-            Assert.True(values.Count >= 300);
+            Assert.True(values.Count >= 400);
             // Each scan: time, the spin amp channels, then the analog ones
             for (int scan = 0; scan < values.Count / 5; scan++)
             {
