@@ -20,15 +20,8 @@ namespace HoldingsExample
             Console.WriteLine("niConnect_(): " + Holdings.niConnect_());
             Setup(folder);
             Console.WriteLine("niStartAcquisition_: " + Holdings.niStartAcquisition_());
-            for (int round = 0; round < 4; round++)
-            {
-                Thread.Sleep(500);
-                int start = 0, count = 0;
-                Console.WriteLine("niBufLevelData_: " + Holdings.niBufLevelData_(ref start, ref count) + ", start " + start + ", values " + count);
-                var values = Read(dataBuffer, dataLength, start, Math.Min(count, 8), 4, (pointer, index) => Marshal.PtrToStructure<float>(pointer + index * 4));
-                Console.WriteLine("  first values: " + string.Join(", ", values));
-                Console.WriteLine("niReleaseData_(" + count + "): " + Holdings.niReleaseData_(ref count));
-            }
+            ReadRounds(4, "Data", Holdings.niBufLevelData_, Holdings.niReleaseData_, dataLength, 8,
+                index => Marshal.PtrToStructure<float>(new IntPtr(dataBuffer + index * 4)));
             Console.WriteLine("niStopAcquisition_: " + Holdings.niStopAcquisition_(false));
 
             int scans = 4, slot = 2;
@@ -47,15 +40,8 @@ namespace HoldingsExample
             Console.WriteLine("niConnect_(): " + Holdings.niConnect_());
             Setup(folder);
             Console.WriteLine("niStartAcquisition_: " + Holdings.niStartAcquisition_());
-            for (int round = 0; round < 3; round++)
-            {
-                Thread.Sleep(500);
-                int start = 0, count = 0;
-                Console.WriteLine("niBufLevelGPS_: " + Holdings.niBufLevelGPS_(ref start, ref count) + ", start " + start + ", values " + count);
-                var values = Read(gpsBuffer, gpsLength, start, Math.Min(count, 6), 8, (pointer, index) => Marshal.PtrToStructure<double>(pointer + index * 8));
-                Console.WriteLine("  first fix: " + string.Join(", ", values));
-                Console.WriteLine("niReleaseGPS_(" + count + "): " + Holdings.niReleaseGPS_(ref count));
-            }
+            ReadRounds(3, "GPS", Holdings.niBufLevelGPS_, Holdings.niReleaseGPS_, gpsLength, 6,
+                index => Marshal.PtrToStructure<double>(new IntPtr(gpsBuffer + index * 8)));
             Console.WriteLine("niStopAcquisition_: " + Holdings.niStopAcquisition_(false));
             Console.WriteLine("niDisconnectFromServer_: " + Holdings.niDisconnectFromServer_());
         }
@@ -70,9 +56,21 @@ namespace HoldingsExample
             Console.WriteLine("niSetupUpdate_(" + string.Join(", ", names) + " at 30 scans/s): " + Holdings.niSetupUpdate_(update));
         }
 
-        static object[] Read(int buffer, int length, int start, int count, int size, Func<IntPtr, int, object> value)
+        delegate int BufferLevel(ref int startLocation, ref int numberOfValues);
+        delegate int BufferRelease(ref int releaseCount);
+
+        // LabVIEW's rounds on a buffer: its level, the first values from the start location round the end, then the release
+        static void ReadRounds(int rounds, string buffer, BufferLevel level, BufferRelease release, int length, int shown, Func<int, object> value)
         {
-            return Enumerable.Range(start, count).Select(index => value(new IntPtr(buffer), index % length)).ToArray();
+            for (int round = 0; round < rounds; round++)
+            {
+                Thread.Sleep(500);
+                int start = 0, count = 0;
+                Console.WriteLine("niBufLevel" + buffer + "_: " + level(ref start, ref count) + ", start " + start + ", values " + count);
+                var values = Enumerable.Range(start, Math.Min(count, shown)).Select(index => value(index % length));
+                Console.WriteLine("  first values: " + string.Join(", ", values));
+                Console.WriteLine("niRelease" + buffer + "_(" + count + "): " + release(ref count));
+            }
         }
     }
 }
