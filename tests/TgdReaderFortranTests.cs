@@ -73,6 +73,15 @@ namespace Tests
             Assert.Equal(4, TgdReader_Fortran.TgdFilesNumberOfSamplesGet_(1));
             Assert.Equal(1 / 240.0, TgdReader_Fortran.TgdFilesSampleIntervalGet_(1), 12);
             Assert.Equal("SECONDS", Text((buffer, length) => TgdReader_Fortran.TgdFilesSampleUnitsGet_(1, buffer, length)));
+
+            // A text longer than the caller's buffer is cut at the buffer's length
+            Assert.Equal("1.0", Text((buffer, length) => TgdReader_Fortran.TgdReaderVersion_(buffer, 3)));
+            Assert.Equal("well", Text((buffer, length) => TgdReader_Fortran.TgdFilesBaseNameGet_(1, buffer, 4)));
+            Assert.Equal("2026", Text((buffer, length) => TgdReader_Fortran.TgdFilesDateGet_(1, buffer, 4)));
+            Assert.Equal("13", Text((buffer, length) => TgdReader_Fortran.TgdFilesTimeGet_(1, buffer, 2)));
+            Assert.Equal("VISTA", Text((buffer, length) => TgdReader_Fortran.TgdFilesSysIDGet_(1, buffer, 5)));
+            Assert.Equal("USER_DATA_1: Well A\nUSER", Text((buffer, length) => TgdReader_Fortran.TgdFilesUserDataGet_(1, buffer, 24)));
+            Assert.Equal("SEC", Text((buffer, length) => TgdReader_Fortran.TgdFilesSampleUnitsGet_(1, buffer, 3)));
         }
 
         [Fact]
@@ -83,6 +92,9 @@ namespace Tests
             Assert.Equal("PRESSURE", Text((buffer, length) => Field(3, 1)));
             Assert.Equal("Int16", Text((buffer, length) => Field(3, 2)));
             Assert.Equal("psi", Text((buffer, length) => Field(3, 3)));
+            Assert.Equal("PRES", Text((buffer, length) => Field(3, 1, 4)));
+            Assert.Equal("Int", Text((buffer, length) => Field(3, 2, 3)));
+            Assert.Equal("ps", Text((buffer, length) => Field(3, 3, 2)));
             Field(3, 4);
             Assert.Equal(TgdFiles.Scale(1), Marshal.PtrToStructure<double>(_real));
             Field(3, 5);

@@ -40,7 +40,7 @@ namespace VistaTGDReader
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             char[] strArray = version.ToCharArray();
 
-            Marshal.Copy(strArray, 0, dllVersionPtr, strArray.Length);
+            Marshal.Copy(strArray, 0, dllVersionPtr, Math.Min(strArray.Length, maxLength));
         }
 
         public static unsafe void TgdOpen_(int* result, IntPtr namePtr, int length)
@@ -89,7 +89,7 @@ namespace VistaTGDReader
 
             char[] strArray = TgdReader.Files[index].FileName.ToCharArray();
 
-            Marshal.Copy(strArray, 0, baseNamePtr, strArray.Length);
+            Marshal.Copy(strArray, 0, baseNamePtr, Math.Min(strArray.Length, maxLength));
         }
 
         public static void TgdFilesDateGet_(int number, IntPtr datePtr, int maxLength)
@@ -98,7 +98,7 @@ namespace VistaTGDReader
 
             char[] strArray = TgdReader.Files[index].CreationDate.ToCharArray();
 
-            Marshal.Copy(strArray, 0, datePtr, strArray.Length);
+            Marshal.Copy(strArray, 0, datePtr, Math.Min(strArray.Length, maxLength));
         }
 
         public static void TgdFilesTimeGet_(int number, IntPtr timePtr, int maxLength)
@@ -107,7 +107,7 @@ namespace VistaTGDReader
 
             char[] strArray = TgdReader.Files[index].CreationTime.ToCharArray();
 
-            Marshal.Copy(strArray, 0, timePtr, strArray.Length);
+            Marshal.Copy(strArray, 0, timePtr, Math.Min(strArray.Length, maxLength));
         }
 
         public static void TgdFilesSysIDGet_(int number, IntPtr timePtr, int maxLength)
@@ -116,7 +116,7 @@ namespace VistaTGDReader
 
             var strArray = TgdReader.Files[index].SystemId.ToCharArray();
 
-            Marshal.Copy(strArray, 0, timePtr, strArray.Length);
+            Marshal.Copy(strArray, 0, timePtr, Math.Min(strArray.Length, maxLength));
         }
 
         public static void TgdFilesUserDataGet_(int number, IntPtr data, int maxLength)
@@ -149,7 +149,7 @@ namespace VistaTGDReader
 
             var strArray = TgdReader.Files[index].SampleUnits.ToCharArray();
 
-            Marshal.Copy(strArray, 0, data, strArray.Length);
+            Marshal.Copy(strArray, 0, data, Math.Min(strArray.Length, maxLength));
         }
 
         /// <summary>
@@ -202,7 +202,7 @@ namespace VistaTGDReader
                 userDataBuffer.Append("\n");
             }
 
-            var lines = userDataBuffer.ToString().ToCharArray();
+            var lines = userDataBuffer.ToString(0, Math.Min(userDataBuffer.Length, maxLength)).ToCharArray();
 
             return lines;
         }
@@ -257,7 +257,7 @@ namespace VistaTGDReader
         {
             var strArray = RequestedChannel.Units.ToCharArray();
 
-            Marshal.Copy(strArray, 0, TextBuffer, strArray.Length);
+            Marshal.Copy(strArray, 0, TextBuffer, Math.Min(strArray.Length, BufferLength));
         }
 
         private static void CopyChannelDataType()
@@ -266,14 +266,14 @@ namespace VistaTGDReader
 
             var strArray = dataType.ToCharArray();
 
-            Marshal.Copy(strArray, 0, TextBuffer, strArray.Length);
+            Marshal.Copy(strArray, 0, TextBuffer, Math.Min(strArray.Length, BufferLength));
         }
 
         private static void CopyChannelName()
         {
             var strArray = RequestedChannel.ChannelName.ToCharArray();
 
-            Marshal.Copy(strArray, 0, TextBuffer, strArray.Length);
+            Marshal.Copy(strArray, 0, TextBuffer, Math.Min(strArray.Length, BufferLength));
         }
 
         private static void CopyDataDouble()
