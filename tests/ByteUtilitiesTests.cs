@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using LABViewTCP;
 using Xunit;
 
@@ -81,6 +85,24 @@ namespace Tests
             Assert.Equal(90.0, ByteUtilities.ConvertBitsToEncoderDegrees(0x4003));
             Assert.Equal(270.0, ByteUtilities.ConvertBitsToEncoderDegrees(0xC002));
             Assert.Equal(-999.0, ByteUtilities.ConvertBitsToEncoderDegrees(0x4001));
+        }
+
+        [Fact]
+        public void PolledStreamReadGivesTheBytesAndFailsWhenTheLinkClosesEarly()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var client = new TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+            using (var server = listener.AcceptTcpClient())
+            {
+                server.GetStream().Write(new byte[] { 1, 2, 3 }, 0, 3);
+                server.Close();
+
+                Assert.Equal(new byte[] { 1, 2 }, ByteUtilities.GetStreamData2(client.GetStream(), 2));
+                var read = Task.Run(() => ByteUtilities.GetStreamData2(client.GetStream(), 4));
+                Assert.IsType<IOException>(Assert.Throws<AggregateException>(() => read.Wait(10000)).InnerException);
+            }
+            listener.Stop();
         }
     }
 }

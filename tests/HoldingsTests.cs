@@ -153,6 +153,26 @@ namespace Tests
         }
 
         [Fact]
+        public void StopReturnsWhenTheServerDroppedTheLinkWhileStreaming()
+        {
+            Connect();
+            Setup("AI0");
+            Assert.Equal(0, Holdings.niStartAcquisition_());
+            System.Threading.Thread.Sleep(500);
+
+            _server.Dispose();
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => Holdings.niStopAcquisition_(false)).Wait(10000));
+            // The reader is over: the next connection gets its own replies
+            using (var server = new DataServer(IPAddress.Loopback))
+            {
+                server.Start();
+                Connect();
+                Assert.True(System.Threading.Tasks.Task.Run(() => Holdings.niConnect_()).Wait(10000));
+            }
+        }
+
+        [Fact]
         public void GpsBufferGetsTheFixes()
         {
             int debugVersion = 0, dataLength = 1000, dataBuffer = LowMemory.Allocate(4000), gpsLength = 50, gpsBuffer = LowMemory.Allocate(400);

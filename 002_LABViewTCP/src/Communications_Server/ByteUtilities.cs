@@ -514,22 +514,14 @@ namespace LABViewTCP
         {
             byte[] data = new byte[numberBytes];
             int bytesLeft = 0;
-            int trials = 0;
 
 
             while (bytesLeft < numberBytes)
             {
-                if (stream.DataAvailable)
-                {
-                    stream.Read(data, bytesLeft, 1);
-                    bytesLeft++;
-                }
-                else
-                {
-                    System.Threading.Thread.Sleep(10);
-                    trials++;
-                    if (trials > 5 && trials % 100 == 0) Console.WriteLine(trials);
-                }
+                // Wait in the read itself: it gives what has come, ends at a closed link and keeps the stream's read timeout
+                int numBytesRead = stream.Read(data, bytesLeft, numberBytes - bytesLeft);
+                if (numBytesRead == 0) throw new IOException("The connection closed before the whole message arrived");
+                bytesLeft += numBytesRead;
             }
             return data;
         }
@@ -580,6 +572,7 @@ namespace LABViewTCP
                             // Increase bytes read
                             totalNumberBytesRead += numBytesRead;
                         }
+                        else throw new IOException("The connection closed before the whole message arrived");
 
                 }
                 data = ms.ToArray();

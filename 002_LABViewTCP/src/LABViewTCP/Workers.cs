@@ -102,7 +102,8 @@ namespace LABViewTCP
         public static void _dataReaderWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             
-            if (Holdings._theInstance != null && !e.Cancelled)
+            // A closed link ends the reader: a new run would only fail again
+            if (Holdings._theInstance != null && !e.Cancelled && !(e.Error is System.IO.IOException))
             {
                 Thread.Sleep(10);
                 Holdings._theInstance._dataReaderWorker.RunWorkerAsync();
