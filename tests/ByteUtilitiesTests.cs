@@ -88,7 +88,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PolledStreamReadGivesTheBytesAndFailsWhenTheLinkClosesEarly()
+        public void GetStreamData2GivesTheBytesAndFailsWhenTheLinkClosesEarly()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
