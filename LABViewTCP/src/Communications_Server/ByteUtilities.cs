@@ -123,7 +123,7 @@ namespace LABViewTCP
             string value = "";
             for (int ibyte = 0; ibyte < bytes.Length; ibyte++)
             {
-                if (bytes[ibyte] != 0 && bytes[ibyte] != (byte)20) value += ((char) bytes[ibyte]).ToString();
+                if (bytes[ibyte] != 0 && bytes[ibyte] != 20) value += ((char) bytes[ibyte]).ToString();
             }
             return value.TrimEnd();
         }
@@ -133,14 +133,14 @@ namespace LABViewTCP
             byte[] tempBytes = new byte[4];
             for (int i = 0; i < 4; i++)
             {
-                if (bytes[i] != 0 && bytes[i] != (byte)20) tempBytes[i] += bytes[i];
+                if (bytes[i] != 0 && bytes[i] != 20) tempBytes[i] += bytes[i];
             }
             Int32 size = ConvertToInteger(tempBytes);
 
             string value = "";
             for (int ibyte = 4; ibyte < bytes.Length; ibyte++)
             {
-                if (bytes[ibyte] != 0 && bytes[ibyte] != (byte)20) value += ((char)bytes[ibyte]).ToString();
+                if (bytes[ibyte] != 0 && bytes[ibyte] != 20) value += ((char)bytes[ibyte]).ToString();
             }
             return value;
         }
@@ -591,10 +591,10 @@ namespace LABViewTCP
 
             for (int ibit = 15; ibit >= 2; ibit--)
             {
-                if (remaining > Math.Pow(2, Convert.ToDouble(ibit)))
+                if (remaining > Math.Pow(2, ibit))
                 {
-                    remaining -= Convert.ToUInt16(Math.Pow(2, Convert.ToDouble(ibit)));
-                    location += Math.Pow(2, Convert.ToDouble(ibit - 2)) * 360 / Math.Pow(2, 14);
+                    remaining -= Convert.ToUInt16(Math.Pow(2, ibit));
+                    location += Math.Pow(2, ibit - 2) * 360 / Math.Pow(2, 14);
                 }
             }
 

@@ -16,24 +16,20 @@ namespace LABViewTCP
             int size = ByteUtilities.ConvertToInteger(ByteUtilities.GetStreamData(stream, 4));
 
             // Time message was received by server
-            byte[] timeByte = new byte[8];
-            timeByte = ByteUtilities.GetStreamData(stream, 8);
+            byte[] timeByte = ByteUtilities.GetStreamData(stream, 8);
             timeMessageReceived = ByteUtilities.ConvertToDouble(timeByte);
             DateTime t = DateTimeMethods.ConvertServerTimeToNormal(timeMessageReceived);
 
             // Message Type
-            byte[] messageTypeByte = new byte[2];
-            messageTypeByte = ByteUtilities.GetStreamData(stream, 2);
+            byte[] messageTypeByte = ByteUtilities.GetStreamData(stream, 2);
             messageType = ByteUtilities.ConvertToShort(messageTypeByte);
 
             // Requested Type
-            byte[] requestedTypeByte = new byte[2];
-            requestedTypeByte = ByteUtilities.GetStreamData(stream, 2);
+            byte[] requestedTypeByte = ByteUtilities.GetStreamData(stream, 2);
             Int16 requestedType = ByteUtilities.ConvertToShort(requestedTypeByte);
 
             // Message Data
-            byte[] data = new byte[size - 8 - 2 - 2];
-            data = ByteUtilities.GetStreamData(stream, size - 8 - 2 - 2);
+            byte[] data = ByteUtilities.GetStreamData(stream, size - 8 - 2 - 2);
 
             // Incremental Number
             int incrementalNumber = ByteUtilities.ConvertToInteger(ByteUtilities.GetStreamData(stream, 4));
@@ -61,38 +57,32 @@ namespace LABViewTCP
             int size = ByteUtilities.ConvertToInteger(ByteUtilities.GetStreamData(cRIOStream, 4));
 
             // Server timestamp
-            byte[] timeBytes = new byte[8];
-            timeBytes = ByteUtilities.GetStreamData(cRIOStream, 8);
+            byte[] timeBytes = ByteUtilities.GetStreamData(cRIOStream, 8);
             double timeMessageReceived = ByteUtilities.ConvertToDouble(timeBytes);
             DateTime serverTIme = DateTimeMethods.ConvertServerTimeToNormal(timeMessageReceived);
 
             // Message Type
-            byte[] messageTypeBytes = new byte[2];
-            messageTypeBytes = ByteUtilities.GetStreamData(cRIOStream, 2);
+            byte[] messageTypeBytes = ByteUtilities.GetStreamData(cRIOStream, 2);
             Int16 type = ByteUtilities.ConvertToShort(messageTypeBytes);
 
             // Requested Type
-            byte[] requestedBytes = new byte[2];
-            requestedBytes = ByteUtilities.GetStreamData(cRIOStream, 2);
+            byte[] requestedBytes = ByteUtilities.GetStreamData(cRIOStream, 2);
             Int16 requestedTypet = ByteUtilities.ConvertToShort(requestedBytes);
 
             DateTime tt = DateTime.Now;
             // Message Data
-            byte[] data = new byte[size - 8 - 2 - 2];
-		    data = ByteUtilities.GetStreamData(cRIOStream, size - 8 - 2 - 2);
+            byte[] data = ByteUtilities.GetStreamData(cRIOStream, size - 8 - 2 - 2);
             Console.WriteLine(string.Format("Get Data Raw Values: {0} ms", (DateTime.Now - tt).TotalMilliseconds));
             tt = DateTime.Now;
             float[] floatData = StreamingDataParsers.ParseDataFromMessage(data, timeMessageReceived);
             Console.WriteLine(string.Format("Transform to Matrix: {0} ms", (DateTime.Now - tt).TotalMilliseconds));
 
             // Incremental Number
-            byte[] incrementalNumberBytes = new byte[4];
-            incrementalNumberBytes = ByteUtilities.GetStreamData(cRIOStream, 4);
+            byte[] incrementalNumberBytes = ByteUtilities.GetStreamData(cRIOStream, 4);
             int incrementalNumber = ByteUtilities.ConvertToInteger(incrementalNumberBytes);
 
             // Check Sum Received
-            byte[] checksumReceivedBytes = new byte[1];
-            checksumReceivedBytes = ByteUtilities.GetStreamData(cRIOStream, 1);
+            byte[] checksumReceivedBytes = ByteUtilities.GetStreamData(cRIOStream, 1);
             byte checksumReceived = checksumReceivedBytes[0];
 
             // Calculate check sum based on message data

@@ -219,7 +219,7 @@ namespace LABViewTCP
             Int32 n = 0;
             Array.Copy(ByteUtilities.ConvertFromInteger(Current.NumberGroups), 0, bytes, n, 4);
             n = n + 4;
-            for (int j = 0; j < (Int32)Current.NumberGroups; j++)
+            for (int j = 0; j < Current.NumberGroups; j++)
             {
                 Array.Copy(ByteUtilities.ConvertFromStringSizeIncluded(Current.Group[j].Name), 0, bytes, n, Current.Group[j].Name.Length + 4);
                 n += Current.Group[j].Name.Length + 4;

@@ -1128,13 +1128,12 @@ namespace LABViewTCP
         /// <returns>IWSID</returns>
         private static int GetIWSID(ushort value)
         {
-            bool[] bits = new bool[16];
-            bits = GetBitsOfUShort(value);
+            bool[] bits = GetBitsOfUShort(value);
             int val = 0;
             for (int i = 5; i < 16; i++)
             {
                 if (bits[i]) 
-                { val += Convert.ToInt32(Math.Pow(2, Convert.ToDouble(15 - i))); }
+                { val += Convert.ToInt32(Math.Pow(2, 15 - i)); }
             }
             return val;
         }
@@ -1146,13 +1145,12 @@ namespace LABViewTCP
         /// a base only, mid AND base, or base AND mid AND top ring</returns>
         private static int GetIWSPhysicalInfo(ushort value)
         {
-            bool[] bits = new bool[16];
-            bits = GetBitsOfUShort(value);
+            bool[] bits = GetBitsOfUShort(value);
             int val = 0;
             for (int i = 3; i < 5; i++)
             {
                 if (bits[i])
-                { val += Convert.ToInt32(Math.Pow(2, Convert.ToDouble(4 - i))); }
+                { val += Convert.ToInt32(Math.Pow(2, 4 - i)); }
             }
             return val;
         }
@@ -1164,13 +1162,12 @@ namespace LABViewTCP
         /// <returns>Number of IWS Cals</returns>
         private static int GetIWSCalNumber(ushort value)
         {
-            bool[] bits = new bool[16];
-            bits = GetBitsOfUShort(value);
+            bool[] bits = GetBitsOfUShort(value);
             int val = 0;
             for (int i = 0; i < 3; i++)
             {
                 if (bits[i])
-                { val += Convert.ToInt32(Math.Pow(2, Convert.ToDouble(2 - i))); }
+                { val += Convert.ToInt32(Math.Pow(2, 2 - i)); }
             }
             return val;
         }
@@ -1181,13 +1178,12 @@ namespace LABViewTCP
         /// <returns>Current HEED, HawKen, or SA ID</returns>
         private static int GetSAID(ushort value)
         {
-            bool[] bits = new bool[16];
-            bits = GetBitsOfUShort(value);
+            bool[] bits = GetBitsOfUShort(value);
             float val = 0;
             for (int i = 0; i < 8; i++)
             {
                 if (bits[i])
-                { val += Convert.ToSingle(Math.Pow(2, Convert.ToDouble(7 - i))); }
+                { val += Convert.ToSingle(Math.Pow(2, 7 - i)); }
             }
             return Convert.ToInt32(val);
         }
@@ -1198,13 +1194,12 @@ namespace LABViewTCP
         /// <returns>Current HEED, HawKen, or SA ID</returns>
         private static int GetHEDID(ushort value)
         {
-            bool[] bits = new bool[16];
-            bits = GetBitsOfUShort(value);
+            bool[] bits = GetBitsOfUShort(value);
             float val = 0;
             for (int i = 8; i < 16; i++)
             {
                 if (bits[i])
-                { val += Convert.ToSingle(Math.Pow(2, Convert.ToDouble(15 - i))); }
+                { val += Convert.ToSingle(Math.Pow(2, 15 - i)); }
             }
             return Convert.ToInt32(val);
         }
@@ -1216,34 +1211,33 @@ namespace LABViewTCP
         /// <example>AccY value: 16436 -> 16436 * 1000/3.472  = 4735253 mg's;  4735253/9.806 =  483 G's</example>
         private static float GetAccelScaleFactor(ushort value)
         {
-            bool[] bits = new bool[16];
-            bits = GetBitsOfUShort(value);
-            float thousand = 0; ;
+            bool[] bits = GetBitsOfUShort(value);
+            float thousand = 0;
             for (int i = 0; i < 4; i++)
             {
                 if (bits[i])
-                { thousand += Convert.ToSingle(Math.Pow(2, Convert.ToDouble(3 - i))); }
+                { thousand += Convert.ToSingle(Math.Pow(2, 3 - i)); }
             }
             float hundred = 0;
             for (int i = 4; i < 8; i++)
             {
                 if (bits[i])
-                { hundred += Convert.ToSingle(Math.Pow(2, Convert.ToDouble(7 - i))); }
+                { hundred += Convert.ToSingle(Math.Pow(2, 7 - i)); }
             }
             float ten = 0;
             for (int i = 8; i < 12; i++)
             {
                 if (bits[i])
-                { ten += Convert.ToSingle(Math.Pow(2, Convert.ToDouble(11 - i))); }
+                { ten += Convert.ToSingle(Math.Pow(2, 11 - i)); }
             }
             float one = 0;
             for (int i = 12; i < 16; i++)
             {
                 if (bits[i])
-                { one += Convert.ToSingle(Math.Pow(2, Convert.ToDouble(15 - i))); }
+                { one += Convert.ToSingle(Math.Pow(2, 15 - i)); }
             }
-            float val = Convert.ToSingle( (thousand * 1000) + (hundred *100) 
-                                        + (ten*10) + one);
+            float val = (thousand * 1000) + (hundred *100)
+                                        + (ten*10) + one;
             return val;
         }
         /// <summary>
@@ -1259,7 +1253,7 @@ namespace LABViewTCP
             double sum = 0;
             foreach (float d in values)
             {
-                double val = Convert.ToDouble(d);
+                double val = d;
                 sum += val * val;
             }
             double sum2 = sum / values.Count();

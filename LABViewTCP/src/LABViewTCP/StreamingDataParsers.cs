@@ -19,22 +19,22 @@ namespace LABViewTCP
                 Array.Copy(dataStream, 4+i*56, secs, 0, 8);
                 Array.Copy(dataStream, 4+i*56 + 8, fractional, 0, 8);
                 double d1 = Convert.ToDouble(ByteUtilities.ConvertToLong(secs));
-                UInt64 _fractionalSecs = (UInt64)0;
+                UInt64 _fractionalSecs = 0;
                 foreach (byte ch in fractional) _fractionalSecs = _fractionalSecs * 256 + ch;
                 double d2 = Convert.ToDouble(_fractionalSecs) * Math.Pow(2, -64);
                 double timeStamp = d1 + d2;
                 values[n++] = DateTimeMethods.SecondsSinceMidnightToday(timeMessageReceived);
                 Byte[] interim8 = new Byte[8];
                 Array.Copy(dataStream, 4 + i*56 + 16, interim8, 0, 8);
-                values[n++] = Convert.ToDouble(ByteUtilities.ConvertToDouble(interim8));
+                values[n++] = ByteUtilities.ConvertToDouble(interim8);
                 Array.Copy(dataStream, 4 + i*56 + 24, interim8, 0, 8);
-                values[n++] = Convert.ToDouble(ByteUtilities.ConvertToDouble(interim8));
+                values[n++] = ByteUtilities.ConvertToDouble(interim8);
                 Array.Copy(dataStream, 4 + i*56 + 32, interim8, 0, 8);
-                values[n++] = Convert.ToDouble(ByteUtilities.ConvertToDouble(interim8));
+                values[n++] = ByteUtilities.ConvertToDouble(interim8);
                 Array.Copy(dataStream, 4 + i*56 + 40, interim8, 0, 8);
-                values[n++] = Convert.ToDouble(ByteUtilities.ConvertToDouble(interim8));
+                values[n++] = ByteUtilities.ConvertToDouble(interim8);
                 Array.Copy(dataStream, 4 + i*56 + 48, interim8, 0, 8);
-                values[n++] = Convert.ToDouble(ByteUtilities.ConvertToDouble(interim8));
+                values[n++] = ByteUtilities.ConvertToDouble(interim8);
             }
             return values;
         }
@@ -86,7 +86,7 @@ namespace LABViewTCP
                         {
                             Byte[] interim8 = new Byte[8];
                             Array.Copy(dataStream, startByte, interim8, 0, 8);
-                            d = Convert.ToDouble(ByteUtilities.ConvertToDouble(interim8));
+                            d = ByteUtilities.ConvertToDouble(interim8);
                         }
                         else if (CommandsToServer.Current.Group[j].DataType == (Int16)Communications.DataTypes.IWSType)
                         {
@@ -98,11 +98,11 @@ namespace LABViewTCP
                             {
                                 if (u < 32768)
                                 {
-                                    d = Convert.ToDouble(u * 10 / Math.Pow(2, 16));
+                                    d = u * 10 / Math.Pow(2, 16);
                                 }
                                 else
                                 {
-                                    d = Convert.ToDouble((u - 65536) * 10 / Math.Pow(2, 16));
+                                    d = (u - 65536) * 10 / Math.Pow(2, 16);
                                 }
                                 d = -d;
                             }
