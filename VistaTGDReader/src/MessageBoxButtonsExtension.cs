@@ -46,7 +46,7 @@ namespace System.Windows.Forms.Extensions
         public static int ToDialogButtonId(this DialogResult result, MessageBoxButtons buttons)
         {
             return buttons == MessageBoxButtons.OK
-                ? 2
+                ? (int)DialogResult.Cancel
                 : (int)result;
         }
     }

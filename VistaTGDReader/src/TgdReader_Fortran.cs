@@ -110,13 +110,13 @@ namespace VistaTGDReader
             Marshal.Copy(strArray, 0, timePtr, Math.Min(strArray.Length, maxLength));
         }
 
-        public static void TgdFilesSysIDGet_(int number, IntPtr timePtr, int maxLength)
+        public static void TgdFilesSysIDGet_(int number, IntPtr sysIdPtr, int maxLength)
         {
             int index = number - 1;
 
             var strArray = TgdReader.Files[index].SystemId.ToCharArray();
 
-            Marshal.Copy(strArray, 0, timePtr, Math.Min(strArray.Length, maxLength));
+            Marshal.Copy(strArray, 0, sysIdPtr, Math.Min(strArray.Length, maxLength));
         }
 
         public static void TgdFilesUserDataGet_(int number, IntPtr data, int maxLength)
@@ -331,12 +331,11 @@ namespace VistaTGDReader
         private static void CopyDataUInt32()
         {
             var buffer = new uint[RequestedChannel.NumberSamples];
-            var intBuffer = new int[RequestedChannel.NumberSamples];
             dynamic dynamicData = RequestedChannel.RawData;
 
             dynamicData.CopyTo(buffer);
 
-            intBuffer = Array.ConvertAll(buffer, UintToInt);
+            var intBuffer = Array.ConvertAll(buffer, UintToInt);
 
             if (RequestedChannel.NumberSamples <= BufferLength)
                 Marshal.Copy(intBuffer, 0, IntValues, intBuffer.Length);
@@ -347,12 +346,11 @@ namespace VistaTGDReader
         private static void CopyDataUInt16()
         {
             var buffer = new ushort[RequestedChannel.NumberSamples];
-            var shortBuffer = new short[RequestedChannel.NumberSamples];
             dynamic dynamicData = RequestedChannel.RawData;
 
             dynamicData.CopyTo(buffer);
 
-            shortBuffer = Array.ConvertAll(buffer, UshortToShort);
+            var shortBuffer = Array.ConvertAll(buffer, UshortToShort);
 
             if (RequestedChannel.NumberSamples <= BufferLength)
                 Marshal.Copy(shortBuffer, 0, IntValues, shortBuffer.Length);

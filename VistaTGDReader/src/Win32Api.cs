@@ -23,7 +23,7 @@ namespace Utils
 		{
 			// As on Windows, an OK-only box answers IDCANCEL with OK
 			var okOnly = messageBox.Controls.OfType<Button>().Count() == 1;
-			messageBox.DialogResult = okOnly && dlgButtonId == 2 ? DialogResult.OK : (DialogResult)dlgButtonId;
+			messageBox.DialogResult = okOnly && dlgButtonId == (int)DialogResult.Cancel ? DialogResult.OK : (DialogResult)dlgButtonId;
 		}
 	}
 }
