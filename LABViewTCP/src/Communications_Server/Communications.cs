@@ -59,7 +59,7 @@ namespace LABViewTCP
             // Server timestamp
             byte[] timeBytes = ByteUtilities.GetStreamData(cRIOStream, 8);
             double timeMessageReceived = ByteUtilities.ConvertToDouble(timeBytes);
-            DateTime serverTIme = DateTimeMethods.ConvertServerTimeToNormal(timeMessageReceived);
+            DateTime serverTime = DateTimeMethods.ConvertServerTimeToNormal(timeMessageReceived);
 
             // Message Type
             byte[] messageTypeBytes = ByteUtilities.GetStreamData(cRIOStream, 2);
@@ -67,7 +67,7 @@ namespace LABViewTCP
 
             // Requested Type
             byte[] requestedBytes = ByteUtilities.GetStreamData(cRIOStream, 2);
-            Int16 requestedTypet = ByteUtilities.ConvertToShort(requestedBytes);
+            Int16 requestedType = ByteUtilities.ConvertToShort(requestedBytes);
 
             DateTime tt = DateTime.Now;
             // Message Data
@@ -88,7 +88,7 @@ namespace LABViewTCP
             // Calculate check sum based on message data
             byte checksum = ByteUtilities.CalculateCheckSum(timeBytes, messageTypeBytes, requestedBytes, data);
 
-            Console.WriteLine(string.Format("{0} - {1} - {2} / {3} - {4} - {5} ms", serverTIme, incrementalNumber, checksumReceived, checksum, floatData.Length, (DateTime.Now - trueStart).TotalMilliseconds));
+            Console.WriteLine(string.Format("{0} - {1} - {2} / {3} - {4} - {5} ms", serverTime, incrementalNumber, checksumReceived, checksum, floatData.Length, (DateTime.Now - trueStart).TotalMilliseconds));
 
             return floatData;
         }

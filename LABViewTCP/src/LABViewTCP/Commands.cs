@@ -204,8 +204,8 @@ namespace LABViewTCP
                     {
                         Thread.Sleep(100);
                         short responseType;
-                        double timeMessageWReceived;
-                        return Communications.GetServerResponse(cRIOStream, out responseType, out timeMessageWReceived);
+                        double timeMessageReceived;
+                        return Communications.GetServerResponse(cRIOStream, out responseType, out timeMessageReceived);
                     }
                 case Communications.Commands.NoAction: break;
 

@@ -1283,11 +1283,11 @@ namespace LABViewTCP
         {
             get { return _theInstance._gpsReadLocation; }
         }
-        public static void WriteStringToFile(string striang)
+        public static void WriteStringToFile(string text)
         {
             using (StreamWriter sw = File.AppendText("C:\\temp\\NI_Results.txt"))
             {
-                sw.WriteLine(striang);
+                sw.WriteLine(text);
             }
         }
         public static void WriteTimeToFile(string descrip, DateTime Before)

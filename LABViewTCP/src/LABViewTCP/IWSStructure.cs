@@ -1,9 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using System.Timers;
-
-
 namespace LABViewTCP
 {
     public class IWSStructure

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Net.Security;
 using System.Runtime.InteropServices;
 
 namespace LABViewTCP
