@@ -64,7 +64,11 @@ namespace Tests
         {
             var path = TgdFiles.Write(_folder, "well.tgd", 4);
 
-            TgdReader.TgdOpen(path);
+            // Another program reads it too, as on read-only media: TgdOpen only reads
+            using (File.OpenRead(path))
+            {
+                TgdReader.TgdOpen(path);
+            }
 
             Assert.Equal(FileStatus.FileOpened, TgdReader.CurrentFileStatus);
             Assert.Equal(path, TgdReader.CurrentFile);
@@ -168,6 +172,8 @@ namespace Tests
             var unknown = new TgdFile(TgdFiles.Write(_folder, "furlong.tgd", 3, "Furlong"));
             Assert.Equal("FURLONG", unknown.SampleUnits);
             Assert.Equal(1.0, unknown.SampleInterval);
+            // The next file's units are its own, not the last file's
+            Assert.Equal("", new TgdFile(TgdFiles.Write(_folder, "unknown.tgd", 3, "unknown")).SampleUnits);
         }
 
         private class ToleranceComparer : System.Collections.Generic.IEqualityComparer<double>

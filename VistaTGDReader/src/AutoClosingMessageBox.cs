@@ -17,7 +17,7 @@ namespace System.Windows.Forms
 			result = buttons.ToDialogResult(defaultResult);
 			using (new System.Threading.Timer(OnTimerElapsed, result.ToDialogButtonId(buttons), timeout, Timeout.Infinite))
 			{
-				result = MessageBox.Show(text, caption, buttons);
+				result = MessageBox.Show(text, caption, buttons, icon);
 			}
 		}
 

@@ -87,7 +87,7 @@ namespace VistaTGDReader
 		{
 			var recordBytes = new byte[recordLength];
 
-			using (var tgdDataFile = new FileStream(FileName, FileMode.Open))
+			using (var tgdDataFile = new FileStream(FileName, FileMode.Open, FileAccess.Read))
 			{
 				if (tgdDataFile.Length <= recordLocation) { return false; }
 				tgdDataFile.Position = recordLocation;

@@ -37,7 +37,7 @@ namespace VistaTGDReader
 			{"m*5",Sampling.Metres5 }, 
 			{"unknown",Sampling.Unknown } 
 		};
-		private static Dictionary<Sampling, string> SamplingUnits = new Dictionary<Sampling, string>
+		private Dictionary<Sampling, string> SamplingUnits = new Dictionary<Sampling, string>
 		{
 			{Sampling.TimeBased, "SECONDS" },
 			{Sampling.Feet, "FEET" },
@@ -164,7 +164,7 @@ namespace VistaTGDReader
 		private bool IsFileZipped(string currentFilePath)
 		{
 			var gzip = new byte[64];
-			using (var fStream = new FileStream(currentFilePath, FileMode.Open))
+			using (var fStream = new FileStream(currentFilePath, FileMode.Open, FileAccess.Read))
 			{
 				fStream.Read(gzip, 0, 64);
 			}
@@ -195,7 +195,7 @@ namespace VistaTGDReader
 			return channelUnits;
 		}
 
-		private static Sampling FindSamplingType(string channelUnits)
+		private Sampling FindSamplingType(string channelUnits)
 		{
 			Sampling sampling;
 			if (SamplingTypes.TryGetValue(channelUnits, out sampling))

@@ -19,7 +19,7 @@ namespace VistaTGDReader
 		private int GetHeaderLengthFromFile()
 		{
 			int length = 0;
-			using(Stream bytestream = new FileStream(FilePathName, FileMode.Open))
+			using(Stream bytestream = new FileStream(FilePathName, FileMode.Open, FileAccess.Read))
 			{
 				while(bytestream.ReadByte() > 0)
 				{
@@ -32,7 +32,7 @@ namespace VistaTGDReader
 		private string ReadFileHeader()
 		{
 			byte[] textArray = new byte[HeaderLength];
-			using (Stream bytestream = new FileStream(FilePathName, FileMode.Open))
+			using (Stream bytestream = new FileStream(FilePathName, FileMode.Open, FileAccess.Read))
 			{
 				bytestream.Read(textArray, 0, HeaderLength);
 			}
