@@ -85,6 +85,7 @@ namespace Tests
             Assert.Equal(90.0, ByteUtilities.ConvertBitsToEncoderDegrees(0x4003));
             Assert.Equal(270.0, ByteUtilities.ConvertBitsToEncoderDegrees(0xC002));
             Assert.Equal(-999.0, ByteUtilities.ConvertBitsToEncoderDegrees(0x4001));
+            Assert.Equal(-999.0, ByteUtilities.ConvertBitsToEncoderDegrees(0x8000));
         }
 
         [Fact]

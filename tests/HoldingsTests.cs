@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using DataServerStandIn;
 using HoldingsExample;
@@ -88,6 +89,18 @@ namespace Tests
 
             Assert.True(_server.Connected);
             Assert.False(_server.Acquiring);
+        }
+
+        [Fact]
+        public void ConnectingAgainClosesTheLinkBefore()
+        {
+            int debugVersion = 0, gpsLength = 50, gpsBuffer = LowMemory.Allocate(400);
+            Connect();
+            Assert.Equal(0, Holdings.niConnectWithGPS_(Address, ref debugVersion, ref _dataLength, ref _dataBuffer, ref gpsLength, ref gpsBuffer));
+            Connect();
+
+            // The stand-in serves one link at a time: it gets to the last only once the others are closed
+            Assert.True(System.Threading.Tasks.Task.Run(() => Holdings.niConnect_()).Wait(10000));
         }
 
         [Fact]
@@ -257,6 +270,7 @@ namespace Tests
             Assert.Equal(0, Holdings.niDisconnectFromServer_());
 
             Assert.False(_server.Connected);
+            Assert.Throws<ObjectDisposedException>(() => CommandsToServer.CRIOStream.ReadByte());
         }
 
         [Fact]
@@ -284,6 +298,32 @@ namespace Tests
             CommandsToServer.StopStreamingCommand(stream, CommandsToServer.TransmissionCount++);
             do { Communications.GetServerResponse(stream, out type, out time); }
             while (type != (short)Communications.ServerMessage.ReplyCode);
+        }
+
+        [Fact]
+        public void FramesWhoseChecksumIsWrongAreRefused()
+        {
+            Connect();
+            Setup("AI1");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var client = new TcpClient(Address, ((IPEndPoint)listener.LocalEndpoint).Port))
+            using (var server = listener.AcceptTcpClient())
+            {
+                // A reply, then a data message, each with a payload byte changed after its checksum
+                for (int message = 0; message < 2; message++)
+                {
+                    var frame = ByteUtilities.GetFullStream(new byte[8 + 2 + 2 + 16], message);
+                    frame[4 + 27]++;
+                    server.GetStream().Write(frame, 0, frame.Length);
+                }
+                short type;
+                double time;
+                DateTime trueStart;
+                Assert.Throws<InvalidDataException>(() => Communications.GetServerResponse(client.GetStream(), out type, out time));
+                Assert.Throws<InvalidDataException>(() => Communications.GetStreamingData(client.GetStream(), 1, out trueStart));
+            }
+            listener.Stop();
         }
 
         [Fact]

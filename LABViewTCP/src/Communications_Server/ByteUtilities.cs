@@ -591,7 +591,7 @@ namespace LABViewTCP
 
             for (int ibit = 15; ibit >= 2; ibit--)
             {
-                if (remaining > Math.Pow(2, ibit))
+                if (remaining >= Math.Pow(2, ibit))
                 {
                     remaining -= Convert.ToUInt16(Math.Pow(2, ibit));
                     location += Math.Pow(2, ibit - 2) * 360 / Math.Pow(2, 14);

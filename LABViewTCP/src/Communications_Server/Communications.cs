@@ -41,7 +41,7 @@ namespace LABViewTCP
             byte checksum = ByteUtilities.CalculateCheckSum(timeByte, messageTypeByte, requestedTypeByte, data);
             
             // Check message has arrived OK
-            if (checksumReceived != checksum) Console.WriteLine(string.Format("{0},{1},{2}", incrementalNumber, checksum, checksumReceived));
+            if (checksumReceived != checksum) throw new InvalidDataException(string.Format("Message {0}: checksum {1}, received {2}", incrementalNumber, checksum, checksumReceived));
             Console.WriteLine(string.Format("{0},{1},{2},{3},{4}", incrementalNumber, size, messageType, requestedType, t.ToString("MM/dd/yyyy hh:mm:ss.fff tt")));
 
             //WriteCommandInfoTo file
@@ -89,6 +89,9 @@ namespace LABViewTCP
             byte checksum = ByteUtilities.CalculateCheckSum(timeBytes, messageTypeBytes, requestedBytes, data);
 
             Console.WriteLine(string.Format("{0} - {1} - {2} / {3} - {4} - {5} ms", serverTime, incrementalNumber, checksumReceived, checksum, floatData.Length, (DateTime.Now - trueStart).TotalMilliseconds));
+
+            // Check message has arrived OK
+            if (checksumReceived != checksum) throw new InvalidDataException(string.Format("Message {0}: checksum {1}, received {2}", incrementalNumber, checksum, checksumReceived));
 
             return floatData;
         }

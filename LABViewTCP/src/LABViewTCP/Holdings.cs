@@ -99,6 +99,7 @@ namespace LABViewTCP
 
                 DateTime Before = DateTime.Now;
                 CommandsToServer.TransmissionCount = 0;
+                if (CommandsToServer.CRIO != null) CommandsToServer.CRIO.Close();
                 CommandsToServer.CRIO = new TcpClient(cRIOIP, 51233);
                 CommandsToServer.CRIOStream = CommandsToServer.CRIO.GetStream();
                 return VALID_RETURN;
@@ -176,6 +177,7 @@ namespace LABViewTCP
 
                 DateTime Before = DateTime.Now;
                 CommandsToServer.TransmissionCount = 0;
+                if (CommandsToServer.CRIO != null) CommandsToServer.CRIO.Close();
                 CommandsToServer.CRIO = new TcpClient(cRIOIP, 51233);
                 CommandsToServer.CRIOStream = CommandsToServer.CRIO.GetStream();
                 return VALID_RETURN;
@@ -1096,6 +1098,8 @@ namespace LABViewTCP
                         CommandsToServer.DisconnectCommand(
                             CommandsToServer.CRIOStream,
                             CommandsToServer.TransmissionCount++);
+            CommandsToServer.CRIOStream.Close();
+            CommandsToServer.CRIO.Close();
             if (Rep.isOK)
                 return VALID_RETURN;
             else
@@ -1257,7 +1261,7 @@ namespace LABViewTCP
                 sum += val * val;
             }
             double sum2 = sum / values.Count();
-            ret = Math.Sqrt(sum2 - avg * avg);
+            ret = Math.Sqrt(Math.Max(0, sum2 - avg * avg));
             return ret;
         }
         /// <summary>
