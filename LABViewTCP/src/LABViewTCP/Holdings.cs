@@ -1098,7 +1098,6 @@ namespace LABViewTCP
                         CommandsToServer.DisconnectCommand(
                             CommandsToServer.CRIOStream,
                             CommandsToServer.TransmissionCount++);
-            CommandsToServer.CRIOStream.Close();
             CommandsToServer.CRIO.Close();
             if (Rep.isOK)
                 return VALID_RETURN;
